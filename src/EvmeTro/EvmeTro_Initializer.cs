@@ -42,7 +42,7 @@ namespace EvmeTro
 
             try
             {
-                Harmony.CreateAndPatchAll(typeof(PatchList), "EvmeTro");
+                new Harmony("EvmeTro").CreateClassProcessor(typeof(PatchList)).Patch();
             }
             catch (HarmonyException e)
             {

@@ -173,7 +173,7 @@ namespace EvmeTro
 					}
 				}
 			});
-			Singleton<StageController>.Instance._allyFormationDirection = Direction.Right;
+			Singleton<StageController>.Instance._allyFormationDirection = Direction.RIGHT;
             EvmeTro_Initializer.isLeftPlayer = false;
             Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSepcialCard;
             Singleton<StageController>.Instance._currentFloor = ColosseumSephirahList.originalSephirah;
