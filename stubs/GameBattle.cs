@@ -355,6 +355,7 @@ public class StageController
         State = StageState.Battle;
         BattleObjectManager.instance._unitList.Clear();
         BattleSceneRoot root = SingletonBehavior<BattleSceneRoot>.Instance;
+        root.mapList.Clear();
         root.LoadFloor(_currentFloor);
         root.mapList.Add(Util.LoadPrefab("InvitationMaps/InvitationMap_" + _stageModel.ClassInfo.mapInfo, root.transform).GetComponent<MapManager>());
         List<UnitBattleDataModel> librarians = GetCurrentStageFloorModel()._unitList;

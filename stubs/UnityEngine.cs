@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (core, UI, EventSystems, Events, SceneManagement, Networking): not Unity, only the
+// Stand-in for UnityEngine (core, UI, EventSystems, Events, SceneManagement, Networking) and TextMesh Pro: not them, only the
 // types and members the mod uses, with plain working bodies so the mod's code runs outside the engine.
 using System;
 using System.Collections;
@@ -43,7 +43,7 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name;
+        public virtual string name { get; set; }
         public HideFlags hideFlags;
         internal bool destroyed;
         static readonly List<Object> pendingDestroy = new List<Object>();
@@ -192,7 +192,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (!t.IsSerializable)
+            if (!t.IsDefined(typeof(SerializableAttribute), false))
             {
                 return value;
             }
@@ -247,6 +247,7 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
+        public override string name { get => go.name; set => go.name = value; }
         internal override bool IsDestroyed => destroyed || go.destroyed;
         public T GetComponent<T>() => go.GetComponent<T>();
     }
