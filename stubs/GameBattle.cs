@@ -337,6 +337,7 @@ public class StageController
     public void InitStageByInvitation(StageClassInfo stage, List<LorId> books)
     {
         _stageModel = new StageModel(stage);
+        _allyFormationDirection = Direction.RIGHT;
         State = StageState.None;
         phase = StagePhase.WaitStartBattle;
     }

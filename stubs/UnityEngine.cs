@@ -62,32 +62,28 @@ namespace UnityEngine
         // as in Unity, it leaves its parent at the end of the frame.
         public static void Destroy(Object obj)
         {
-            if (IsNull(obj))
+            if (!IsNull(obj))
             {
-                return;
+                MarkDestroyed(obj);
+                pendingDestroy.Add(obj);
             }
+        }
+
+        static void MarkDestroyed(Object obj)
+        {
+            obj.destroyed = true;
             if (obj is GameObject go)
             {
-                go.destroyed = true;
-                foreach (Component c in go.components.ToList())
-                {
-                    Destroy(c);
-                }
+                go.components.ForEach(MarkDestroyed);
                 foreach (Transform child in go.transform)
                 {
-                    Destroy(child.gameObject);
+                    MarkDestroyed(child.gameObject);
                 }
             }
-            else
+            else if (obj is MonoBehaviour mb && MonoBehaviour.live.Remove(mb))
             {
-                obj.destroyed = true;
-                if (obj is MonoBehaviour mb)
-                {
-                    MonoBehaviour.live.Remove(mb);
-                    MonoBehaviour.Call(mb, "OnDestroy");
-                }
+                MonoBehaviour.Call(mb, "OnDestroy");
             }
-            pendingDestroy.Add(obj);
         }
 
         internal static void EndFrame()
@@ -277,7 +273,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public int GetSiblingIndex() => parent.children.IndexOf(this);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 

@@ -13,7 +13,10 @@ namespace EvmeTro
             }
             if (!BattleObjectManager.instance._unitList.Exists(x => x.faction == Faction.Player && x.bufListDetail.IsControlable() && x.turnState != BattleUnitTurnState.BREAK))
             {
-                if (BattleObjectManager.instance._unitList.Exists(x => x.faction == Faction.Enemy && x.bufListDetail.IsControlable() && x.turnState != BattleUnitTurnState.BREAK))
+                EnemyTeamStageManager_MomentoDePvP.forceTrue = true;
+                bool enemyCanAct = BattleObjectManager.instance._unitList.Exists(x => x.faction == Faction.Enemy && x.bufListDetail.IsControlable() && x.turnState != BattleUnitTurnState.BREAK);
+                EnemyTeamStageManager_MomentoDePvP.forceTrue = false;
+                if (enemyCanAct)
                 {
                     if (!EvmeTro_Initializer.isLeftPlayer)
                     {
