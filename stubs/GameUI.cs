@@ -13,7 +13,7 @@ namespace UI
 {
     public enum UIPhase { Main, CharacterEdit }
     public enum UIPanelType { ControlButtons, EnemyCharacterList, BattleSetting, LibrarianCharacterList }
-    public enum UIMainMenuTap { Invitation, Gaebulsae, Etc }
+    public enum UIMainMenuTap { Invitation, Etc, Gaebulsae }
     public enum UISoundType { Card_EX, Ui_Event_Select, Ui_Click_Add }
     public enum UIColor { Main }
 

@@ -102,7 +102,8 @@ namespace EvmeTro.Tests
             Game.PlacePage(right[0], Game.Near);
             Assert.True(IsLeft);
             Assert.Equal(left, Game.Units(Faction.Player));
-            Assert.All(left, u => Assert.Same(ui.ui_unitInformation, u.view.speedDiceSetterUI._speedDices[0].playerinfo));
+            Assert.All(left, u => Assert.Same(ui.ui_unitInformationPlayer, u.view.speedDiceSetterUI._speedDices[0].enemyinfo));
+            Assert.All(right, u => Assert.Same(ui.ui_unitInformation, u.view.speedDiceSetterUI._speedDices[0].playerinfo));
             Assert.All(left, u => Assert.Equal(SephirahType.Malkuth, u.UnitData.unitData._ownerSephirah));
             Assert.All(right, u => Assert.Equal(SephirahType.Yesod, u.UnitData.unitData._ownerSephirah));
             Assert.Equal(Direction.LEFT, Game.Stage.AllyFormationDirection);
