@@ -124,7 +124,6 @@ public class BattleUnitPassiveDetail
 
 public class SpeedDice
 {
-    public int value;
     public bool breaked;
 }
 
@@ -206,7 +205,7 @@ public class BattleUnitModel
     // Rolls the speed dice of a new round: empty slots, no light reserved, dice set up by SpeedDiceUI.Init.
     public void RollSpeedDice()
     {
-        speedDiceResult = Enumerable.Range(0, SpeedDiceCount).Select(_ => new SpeedDice { value = RandomUtil.Range(1, 6) }).ToList();
+        speedDiceResult = Enumerable.Range(0, SpeedDiceCount).Select(_ => new SpeedDice()).ToList();
         cardSlotDetail.cardAry = new List<BattlePlayingCardDataInUnitModel>(new BattlePlayingCardDataInUnitModel[SpeedDiceCount]);
         cardSlotDetail.ReservedPlayPoint = 0;
         foreach (SpeedDiceUI die in view.speedDiceSetterUI._speedDices)

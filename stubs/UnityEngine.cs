@@ -161,9 +161,13 @@ namespace UnityEngine
 
         static object CloneValue(object value, Dictionary<object, object> map)
         {
-            if (value == null || map.TryGetValue(value, out object mapped) && (value = mapped) != null)
+            if (value == null)
             {
-                return value;
+                return null;
+            }
+            if (map.TryGetValue(value, out object mapped))
+            {
+                return mapped;
             }
             Type t = value.GetType();
             if (value is Object || t.IsValueType || value is string || value is Delegate)
@@ -313,9 +317,7 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component { }
-
-    public class SpriteRenderer : Renderer
+    public class SpriteRenderer : Component
     {
         public Sprite sprite;
         public Color color = Color.white;

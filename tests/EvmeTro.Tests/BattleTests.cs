@@ -10,11 +10,6 @@ namespace EvmeTro.Tests
     {
         public BattleTests() => Game.Load();
 
-        class Stunned : BattleUnitBuf
-        {
-            public override bool IsControllable => false;
-        }
-
         static bool IsLeft => EvmeTro_Initializer.isLeftPlayer;
         static string TurnText => Game.Tree(BattleManagerUI.Instance.transform).First(x => x.name == "CurrentTurnText").GetComponent<TMPro.TextMeshProUGUI>().text;
 
@@ -163,7 +158,7 @@ namespace EvmeTro.Tests
             Game.Battle();
             BattleUnitModel enemy = Game.Units(Faction.Enemy)[0];
             BattleUnitModel other = Game.Units(Faction.Enemy)[1];
-            enemy.bufListDetail.AddBuf(new Stunned());
+            enemy.bufListDetail.AddBuf(new Game.Stunned());
             enemy.speedDiceResult[1].breaked = true;
             Game.Stage.SetAutoCardForNonControlablePlayer();
             Assert.NotNull(enemy.cardSlotDetail.cardAry[0]);

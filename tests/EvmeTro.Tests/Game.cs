@@ -121,13 +121,21 @@ namespace EvmeTro.Tests
             MonoBehaviour.Step();
         }
 
+        public static BattleDiceCardModel Card(BattleUnitModel unit, DiceCardXmlInfo card) => unit.allyCardDetail.GetHand().Find(c => c.GetID() == card.id);
+
         public static void PlacePage(BattleUnitModel unit, DiceCardXmlInfo card)
         {
             BattleUnitCardsInHandUI hand = BattleManagerUI.Instance.ui_unitCardsInHand;
             unit.cardOrder = 0;
             hand._selectedUnit = unit;
-            hand._selectedCard = new BattleDiceCardUI { CardModel = unit.allyCardDetail.GetHand().Find(c => c.GetID() == card.id) };
+            hand._selectedCard = new BattleDiceCardUI { CardModel = Card(unit, card) };
             hand.ApplySelectedCard();
+        }
+
+        // A buf that keeps its unit out of the player's control.
+        public class Stunned : BattleUnitBuf
+        {
+            public override bool IsControllable => false;
         }
     }
 }

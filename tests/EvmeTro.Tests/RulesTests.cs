@@ -1,6 +1,5 @@
 using System.Linq;
 using LOR_BattleUnit_UI;
-using LOR_DiceSystem;
 using UnityEngine;
 using Xunit;
 
@@ -10,8 +9,6 @@ namespace EvmeTro.Tests
     {
         public RulesTests() => Game.Load();
 
-        static BattleDiceCardModel Card(BattleUnitModel unit, DiceCardXmlInfo card) => unit.allyCardDetail.GetHand().Find(c => c.GetID() == card.id);
-
         [Fact]
         public void OnPlayPagesNeedTheLightLeftTargetsNeedASelectedUnitAndTheLeftPlaysTheChosenFloor()
         {
@@ -19,12 +16,12 @@ namespace EvmeTro.Tests
             BattleUnitModel unit = Game.Units(Faction.Player)[0];
             BattleUnitModel enemy = Game.Units(Faction.Enemy)[0];
             unit.cardSlotDetail.ReservedPlayPoint = 2;
-            Assert.True(unit.CheckCardAvailable(Card(unit, Game.Near)));
-            Assert.False(unit.CheckCardAvailable(Card(unit, Game.OnPlay)));
+            Assert.True(unit.CheckCardAvailable(Game.Card(unit, Game.Near)));
+            Assert.False(unit.CheckCardAvailable(Game.Card(unit, Game.OnPlay)));
             unit.cardSlotDetail.ReservedPlayPoint = 1;
-            Assert.True(unit.CheckCardAvailable(Card(unit, Game.OnPlay)));
+            Assert.True(unit.CheckCardAvailable(Game.Card(unit, Game.OnPlay)));
 
-            var page = new BattleDiceCardUI { CardModel = Card(unit, Game.Near) };
+            var page = new BattleDiceCardUI { CardModel = Game.Card(unit, Game.Near) };
             BattleManagerUI.Instance.ui_unitCardsInHand._selectedUnit = null;
             Assert.False(page.CheckTargetable(enemy));
             BattleManagerUI.Instance.ui_unitCardsInHand._selectedUnit = unit;
@@ -83,9 +80,9 @@ namespace EvmeTro.Tests
             UnitBattleDataModel data = unit.UnitData;
             Game.Stage.InitStageByInvitation(Game.OtherStage, null);
             unit.cardSlotDetail.ReservedPlayPoint = 2;
-            Assert.True(unit.CheckCardAvailable(Card(unit, Game.OnPlay)));
+            Assert.True(unit.CheckCardAvailable(Game.Card(unit, Game.OnPlay)));
             BattleManagerUI.Instance.ui_unitCardsInHand._selectedUnit = null;
-            Assert.True(new BattleDiceCardUI { CardModel = Card(unit, Game.Near) }.CheckTargetable(enemy));
+            Assert.True(new BattleDiceCardUI { CardModel = Game.Card(unit, Game.Near) }.CheckTargetable(enemy));
             Game.Stage.GetCurrentWaveModel().PickRandomEmotionCard();
             Assert.Equal(1, Game.Stage.GetCurrentWaveModel().pickedRandomEmotionCards);
             int updates = Game.Stage.updateCount;
@@ -113,14 +110,9 @@ namespace EvmeTro.Tests
             Assert.True(Game.Stage.RoundEndPhase_ChoiceEmotionCard());
             Game.PlacePage(unit, Game.Near);
             Assert.False(EvmeTro_Initializer.isLeftPlayer);
-            enemy.bufListDetail.AddBuf(new Stunned());
+            enemy.bufListDetail.AddBuf(new Game.Stunned());
             Game.Stage.SetAutoCardForNonControlablePlayer();
             Assert.All(enemy.cardSlotDetail.cardAry, Assert.Null);
-        }
-
-        class Stunned : BattleUnitBuf
-        {
-            public override bool IsControllable => false;
         }
 
         [Fact]
