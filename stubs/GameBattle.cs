@@ -581,7 +581,7 @@ public class BattleDiceCardUI
     public bool CheckTargetable(BattleUnitModel target) => target != null;
 }
 
-public class BattleUnitCardsInHandUI
+public class BattleUnitCardsInHandUI : MonoBehaviour
 {
     public BattleDiceCardUI _selectedCard;
     public BattleUnitModel _selectedUnit;
@@ -609,7 +609,7 @@ public class BattleUnitCardsInHandUI
     }
 }
 
-public class BattleUIInputController
+public class BattleUIInputController : MonoBehaviour
 {
     public int leftStickPresses;
 
@@ -667,16 +667,19 @@ public class BattleManagerUI : SingletonBehavior<BattleManagerUI>
     public BattleUnitInformationUI ui_unitInformation = new BattleUnitInformationUI();
     public BattleUnitInformationUI ui_unitInformationPlayer = new BattleUnitInformationUI();
     public BattleUnitInfoSummaryUI ui_unitListInfoSummary = new BattleUnitInfoSummaryUI();
-    public BattleUnitCardsInHandUI ui_unitCardsInHand = new BattleUnitCardsInHandUI();
+    public BattleUnitCardsInHandUI ui_unitCardsInHand;
     public TargetArrowUI ui_TargetArrow = new TargetArrowUI();
     public LevelUpUI ui_levelup = new LevelUpUI();
     public BattleEmotionInfoBar ui_emotionInfoBar = new BattleEmotionInfoBar();
     public SpeedDiceUI selectedAllyDice;
     public SpeedDiceUI selectedEnemyDice;
 
-    // Its third child is the canvas that the mod's battle widgets go in.
+    // Its third child is the canvas that the mod's battle widgets go in; the hand and the input controller
+    // are behaviours on its own object, updated each frame.
     void Awake()
     {
+        ui_unitCardsInHand = gameObject.AddComponent<BattleUnitCardsInHandUI>();
+        gameObject.AddComponent<BattleUIInputController>();
         foreach (string name in new[] { "Units", "Arrows", "Canvas" })
         {
             new GameObject(name).transform.SetParent(transform);

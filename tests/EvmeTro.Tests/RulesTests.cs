@@ -58,17 +58,17 @@ namespace EvmeTro.Tests
         {
             Game.Battle();
             BattleUnitCardsInHandUI hand = BattleManagerUI.Instance.ui_unitCardsInHand;
-            var input = new BattleUIInputController();
-            hand.tabPresses = 0;
+            BattleUIInputController input = BattleManagerUI.Instance.GetComponent<BattleUIInputController>();
+            hand.tabPresses = input.leftStickPresses = 0;
             Input.PressKey(KeyCode.Tab);
             Input.PressButton("Button_LeftStick");
-            hand.Update();
-            input.Update();
-            Assert.Equal(0, hand.tabPresses + input.leftStickPresses);
+            MonoBehaviour.Step();
+            Assert.Equal((0, 0), (hand.tabPresses, input.leftStickPresses));
             Game.Stage.InitStageByInvitation(Game.OtherStage, null);
-            hand.Update();
-            input.Update();
-            Assert.Equal(2, hand.tabPresses + input.leftStickPresses);
+            Input.PressKey(KeyCode.Tab);
+            Input.PressButton("Button_LeftStick");
+            MonoBehaviour.Step();
+            Assert.Equal((1, 1), (hand.tabPresses, input.leftStickPresses));
         }
 
         [Fact]
