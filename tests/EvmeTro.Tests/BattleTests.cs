@@ -183,6 +183,8 @@ namespace EvmeTro.Tests
             EventTrigger trigger = skip.GetComponent<EventTrigger>();
             trigger.OnPointerClick(Game.Mouse);
             Game.Stage.phase = StageController.StagePhase.EnemySetPhase;
+            MonoBehaviour.Step();
+            Assert.True(skip.gameObject.activeSelf);
             trigger.OnPointerClick(new BaseEventData(InputType.KeyBoard));
             Assert.False(IsLeft);
             trigger.OnPointerClick(Game.Mouse);

@@ -69,22 +69,27 @@ namespace EvmeTro.Tests
             UIMenuItem colosseum = Game.ColosseumItem;
             items.Remove(colosseum);
             var checker = new GameObject().AddComponent<PhaseChecker>();
+            Transform row = colosseum.transform.parent;
+            int children = row.childCount;
             LibraryModel.Instance.PlayHistory.Start_EndContents = 1;
             try
             {
+                SceneManager.LoadScene("Stage_Hod_New");
                 SceneManager.LoadScene("Stage_Hod_New");
             }
             finally
             {
                 LibraryModel.Instance.PlayHistory.Start_EndContents = 0;
-                items.Add(colosseum);
                 SceneManager.sceneLoaded -= (UnityAction<Scene, LoadSceneMode>)Delegate.CreateDelegate(typeof(UnityAction<Scene, LoadSceneMode>), checker, "OnLoadedComplete");
                 UnityEngine.Object.Destroy(checker.gameObject);
             }
-            Transform row = colosseum.transform.parent;
             UIMenuItem clone = row.GetChild(row.childCount - 1).GetComponent<UIMenuItem>();
+            bool registered = items.Remove(clone);
+            items.Add(colosseum);
+            // registered and cloned once, not again on the next load
+            Assert.True(registered);
+            Assert.Equal(children + 1, row.childCount);
             Assert.Equal("Colosseum", clone.text.text);
-            Assert.DoesNotContain(clone, items);
             Game.Stage.InitStageByInvitation(Game.OtherStage, null);
             Game.Trigger(clone).OnPointerClick(Game.Mouse);
             Assert.Equal(Game.OtherStage.id, Game.Stage.GetStageModel().ClassInfo.id);

@@ -46,7 +46,7 @@ namespace EvmeTro
                 {
                     if (LibraryModel.Instance.PlayHistory.Start_EndContents == 1)
                     {
-                        return;
+                        break;
                     }
                     entry.callback.RemoveAllListeners();
                     entry.callback.AddListener((x) =>
