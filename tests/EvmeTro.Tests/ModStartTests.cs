@@ -80,12 +80,12 @@ namespace EvmeTro.Tests
             finally
             {
                 LibraryModel.Instance.PlayHistory.Start_EndContents = 0;
+                items.Add(colosseum);
                 SceneManager.sceneLoaded -= (UnityAction<Scene, LoadSceneMode>)Delegate.CreateDelegate(typeof(UnityAction<Scene, LoadSceneMode>), checker, "OnLoadedComplete");
                 UnityEngine.Object.Destroy(checker.gameObject);
             }
             UIMenuItem clone = row.GetChild(row.childCount - 1).GetComponent<UIMenuItem>();
             bool registered = items.Remove(clone);
-            items.Add(colosseum);
             // registered and cloned once, not again on the next load
             Assert.True(registered);
             Assert.Equal(children + 1, row.childCount);
