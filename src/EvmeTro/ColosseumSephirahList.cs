@@ -17,7 +17,7 @@ namespace EvmeTro
         List<UISephirahSelectionButton> selection = new List<UISephirahSelectionButton>();
         Dictionary<UnitBattleDataModel, int> savedUnitlist = new Dictionary<UnitBattleDataModel, int>();
         internal static SpecialCardListModel modifiedSpecialCard;
-        internal static SpecialCardListModel originalSepcialCard;
+        internal static SpecialCardListModel originalSpecialCard;
         internal static StageLibraryFloorModel currentSelectedFloor;
         UISephirahSelectionButton currentSelected;
         internal static SephirahType originalSephirah;

@@ -26,7 +26,7 @@ namespace EvmeTro
 				EvmeTro_Initializer.mapSound
 			});
 			ColosseumSephirahList.originalSephirah = Singleton<StageController>.Instance.CurrentFloor;
-			ColosseumSephirahList.originalSepcialCard = Singleton<SpecialCardListModel>.Instance;
+			ColosseumSephirahList.originalSpecialCard = Singleton<SpecialCardListModel>.Instance;
 			EvmeTro_Initializer.ui_unitInformationPlayer = SingletonBehavior<BattleManagerUI>.Instance.ui_unitInformationPlayer;
             EvmeTro_Initializer.ui_unitInformation = SingletonBehavior<BattleManagerUI>.Instance.ui_unitInformation;
 		}
@@ -175,7 +175,7 @@ namespace EvmeTro
 			});
 			Singleton<StageController>.Instance._allyFormationDirection = Direction.RIGHT;
             EvmeTro_Initializer.isLeftPlayer = false;
-            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSepcialCard;
+            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSpecialCard;
             Singleton<StageController>.Instance._currentFloor = ColosseumSephirahList.originalSephirah;
             ColosseumSephirahList.currentSelectedFloor.team.faction = Faction.Enemy;
             StageLibraryFloorModel stageLibraryFloorModel = Singleton<StageController>.Instance.GetStageModel().GetAvailableFloorList().Find((StageLibraryFloorModel x) => x.Sephirah == ColosseumSephirahList.originalSephirah);
@@ -192,7 +192,7 @@ namespace EvmeTro
 			}
 			SingletonBehavior<BattleManagerUI>.Instance.ui_unitInformationPlayer = EvmeTro_Initializer.ui_unitInformationPlayer;
 			SingletonBehavior<BattleManagerUI>.Instance.ui_unitInformation = EvmeTro_Initializer.ui_unitInformation;
-            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSepcialCard;
+            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSpecialCard;
             Singleton<StageController>.Instance._currentFloor = ColosseumSephirahList.originalSephirah;
         }
 		public override void OnAllEnemyEquipCard()
@@ -282,10 +282,10 @@ namespace EvmeTro
             EvmeTro_Initializer.isLeftPlayer = false;
             EnemyTeamStageManager_MomentoDePvP.originEnemyList.Clear();
             EnemyTeamStageManager_MomentoDePvP.originPlayerList.Clear();
-			if (ColosseumSephirahList.originalSepcialCard != null)
+			if (ColosseumSephirahList.originalSpecialCard != null)
             {
-                Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSepcialCard;
-                ColosseumSephirahList.originalSepcialCard = null;
+                Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSpecialCard;
+                ColosseumSephirahList.originalSpecialCard = null;
 			}
         }
         internal static SkipButtonObject CreateButton()

@@ -169,7 +169,7 @@ namespace EvmeTro
             });
             Singleton<StageController>.Instance._allyFormationDirection = Direction.RIGHT;
             isLeftPlayer = false;
-            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSepcialCard;
+            Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSpecialCard;
             Singleton<StageController>.Instance._currentFloor = ColosseumSephirahList.originalSephirah;
             ColosseumSephirahList.currentSelectedFloor.team.faction = Faction.Enemy;
             StageLibraryFloorModel floor = Singleton<StageController>.Instance.GetStageModel().GetAvailableFloorList().Find(x => x.Sephirah == ColosseumSephirahList.originalSephirah);

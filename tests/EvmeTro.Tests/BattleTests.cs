@@ -53,7 +53,7 @@ namespace EvmeTro.Tests
             Game.Battle();
             Assert.Equal(new[] { EvmeTro_Initializer.mapSound, EvmeTro_Initializer.mapSound, EvmeTro_Initializer.mapSound }, BattleSoundManager.Instance.enemyTheme);
             Assert.Equal(SephirahType.Malkuth, ColosseumSephirahList.originalSephirah);
-            Assert.Same(Singleton<SpecialCardListModel>.Instance, ColosseumSephirahList.originalSepcialCard);
+            Assert.Same(Singleton<SpecialCardListModel>.Instance, ColosseumSephirahList.originalSpecialCard);
             Assert.False(BattleManagerUI.Instance.ui_emotionInfoBar.autoCardButton.active || BattleManagerUI.Instance.ui_emotionInfoBar.unequipcardallButton.active);
 
             var late = new BattleUnitModel(Game.Stage.GetCurrentWaveModel().UnitList[0], Faction.Enemy);
@@ -113,7 +113,7 @@ namespace EvmeTro.Tests
             Game.PlacePage(left[1], Game.Near);
             Assert.False(IsLeft);
             Assert.Equal(right, Game.Units(Faction.Player));
-            Assert.Same(ColosseumSephirahList.originalSepcialCard, Singleton<SpecialCardListModel>.Instance);
+            Assert.Same(ColosseumSephirahList.originalSpecialCard, Singleton<SpecialCardListModel>.Instance);
         }
 
         [Fact]
