@@ -29,8 +29,8 @@ namespace EvmeTro
                GameObject smokeObj = Object.Instantiate(originalSmoke, obj.transform);
                Transform smokeChild = smokeObj.transform.GetChild(0).GetChild(0);
                smokeChild.gameObject.layer = LayerMask.NameToLayer("WORLD_MAP_BORDER");
-               var shape = smokeChild.GetComponent<ParticleSystem>().emission;
-               shape.rateOverTime = new ParticleSystem.MinMaxCurve(10f);
+               var emission = smokeChild.GetComponent<ParticleSystem>().emission;
+               emission.rateOverTime = new ParticleSystem.MinMaxCurve(10f);
                for (int i = 1; i < smokeObj.transform.GetChild(0).childCount; i++)
                {
                    Object.Destroy(smokeObj.transform.GetChild(0).GetChild(i).gameObject);
@@ -147,24 +147,24 @@ namespace EvmeTro
                 return null;
             }
 
-            GameObject gameObject;
+            GameObject scratch;
             if (lv >= this.scratchPrefabs.Length)
             {
-                gameObject = Object.Instantiate(this.scratchPrefabs[this.scratchPrefabs.Length - 1], GroundRoot);
+                scratch = Object.Instantiate(this.scratchPrefabs[this.scratchPrefabs.Length - 1], GroundRoot);
             }
             else
             {
-                gameObject = Object.Instantiate(this.scratchPrefabs[lv], GroundRoot);
+                scratch = Object.Instantiate(this.scratchPrefabs[lv], GroundRoot);
             }
             if (this._scratchList.Count > 30)
             {
-                GameObject gameObject2 = this._scratchList[0];
-                Object.Destroy(gameObject2);
-                this._scratchList.Remove(gameObject2);
+                GameObject oldestScratch = this._scratchList[0];
+                Object.Destroy(oldestScratch);
+                this._scratchList.Remove(oldestScratch);
             }
-            gameObject.SetActive(true);
-            this._scratchList.Add(gameObject);
-            return gameObject;
+            scratch.SetActive(true);
+            this._scratchList.Add(scratch);
+            return scratch;
         }
     }
 }

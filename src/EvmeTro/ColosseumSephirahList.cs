@@ -33,8 +33,8 @@ namespace EvmeTro
                 }
             }
             Destroy(transformParent);
-            UIEnemyCharacterListPanel uIEnemyCharacterListPanel = (UIEnemyCharacterListPanel)UIController.Instance.GetUIPanel(UIPanelType.EnemyCharacterList);
-            foreach (UICharacterSlot chars in uIEnemyCharacterListPanel.CharacterList.slotList)
+            UIEnemyCharacterListPanel listPanel = (UIEnemyCharacterListPanel)UIController.Instance.GetUIPanel(UIPanelType.EnemyCharacterList);
+            foreach (UICharacterSlot chars in listPanel.CharacterList.slotList)
             {
                 List<EventTrigger.Entry> entrys = chars.toggleRoot.transform.GetChild(0).GetComponent<EventTrigger>().triggers;
                 entrys.RemoveAll((x) => x.eventID == EventTriggerType.PointerClick | x.eventID == EventTriggerType.Submit);
@@ -134,68 +134,68 @@ namespace EvmeTro
 
                 Singleton<StageController>.Instance.GetCurrentWaveModel()._unitList.Add(data);
             }
-            UIEnemyCharacterListPanel uIEnemyCharacterListPanel = (UIEnemyCharacterListPanel)UIController.Instance.GetUIPanel(UIPanelType.EnemyCharacterList);
-            if (uIEnemyCharacterListPanel.currentEnemyStageinfo == null)
+            UIEnemyCharacterListPanel listPanel = (UIEnemyCharacterListPanel)UIController.Instance.GetUIPanel(UIPanelType.EnemyCharacterList);
+            if (listPanel.currentEnemyStageinfo == null)
             {
-                uIEnemyCharacterListPanel.CharacterList.InitEnemyList(null, false);
+                listPanel.CharacterList.InitEnemyList(null, false);
             }
             else
             {
-                uIEnemyCharacterListPanel.CharacterList.SetBlockRaycast(true);
-                uIEnemyCharacterListPanel.SetCharacterRenderer(Singleton<StageController>.Instance.GetCurrentWaveModel().UnitList, true);
-                uIEnemyCharacterListPanel.CharacterList.isSelectableList = true;
-                uIEnemyCharacterListPanel.CharacterList.highlightFrame.enabled = uIEnemyCharacterListPanel.CharacterList.isSelectableList;
+                listPanel.CharacterList.SetBlockRaycast(true);
+                listPanel.SetCharacterRenderer(Singleton<StageController>.Instance.GetCurrentWaveModel().UnitList, true);
+                listPanel.CharacterList.isSelectableList = true;
+                listPanel.CharacterList.highlightFrame.enabled = listPanel.CharacterList.isSelectableList;
                 Color originalColor = UIColorManager.Manager.GetSephirahColor(clickedSephirah);
                 if (clickedSephirah == SephirahType.Keter)
                 {
                     originalColor = UIColorManager.Manager.GetSephirahGlowColor(clickedSephirah);
                 }
-                for (int i = 0; i < uIEnemyCharacterListPanel.CharacterList.slotList.Count; i++)
+                for (int i = 0; i < listPanel.CharacterList.slotList.Count; i++)
                 {
                     if (i < Singleton<StageController>.Instance.GetCurrentWaveModel().UnitList.Count)
                     {
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetBattleCharacter(Singleton<StageController>.Instance.GetCurrentWaveModel().UnitList[i]);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetOriginalFrameColor(originalColor);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetOverallColor(originalColor);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetToggle(true);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetYesToggleState();
+                        listPanel.CharacterList.slotList[i].SetBattleCharacter(Singleton<StageController>.Instance.GetCurrentWaveModel().UnitList[i]);
+                        listPanel.CharacterList.slotList[i].SetOriginalFrameColor(originalColor);
+                        listPanel.CharacterList.slotList[i].SetOverallColor(originalColor);
+                        listPanel.CharacterList.slotList[i].SetToggle(true);
+                        listPanel.CharacterList.slotList[i].SetYesToggleState();
                     }
 
                     else
                     {
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetDisabledSlot();
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetOriginalFrameColor(originalColor);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetOverallColor(originalColor);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetToggle(false);
-                        uIEnemyCharacterListPanel.CharacterList.slotList[i].SetNoToggleState();
+                        listPanel.CharacterList.slotList[i].SetDisabledSlot();
+                        listPanel.CharacterList.slotList[i].SetOriginalFrameColor(originalColor);
+                        listPanel.CharacterList.slotList[i].SetOverallColor(originalColor);
+                        listPanel.CharacterList.slotList[i].SetToggle(false);
+                        listPanel.CharacterList.slotList[i].SetNoToggleState();
                     }
                 }
-                uIEnemyCharacterListPanel.CharacterList.ReleaseCurrentSlot();
-                uIEnemyCharacterListPanel.SetColor(originalColor);
-                foreach (UICharacterSlot chars in uIEnemyCharacterListPanel.CharacterList.slotList)
+                listPanel.CharacterList.ReleaseCurrentSlot();
+                listPanel.SetColor(originalColor);
+                foreach (UICharacterSlot chars in listPanel.CharacterList.slotList)
                 {
                     chars.SetOverallColor(originalColor);
                 }
-                uIEnemyCharacterListPanel.LeftStageButton.specialColor = originalColor;
-                uIEnemyCharacterListPanel.LeftStageButton.SetDefault();
-                uIEnemyCharacterListPanel.RightStageButton.specialColor = originalColor;
-                uIEnemyCharacterListPanel.RightStageButton.SetDefault();
-                for (int i = 0; i < uIEnemyCharacterListPanel.StageNumList.Count; i++)
+                listPanel.LeftStageButton.specialColor = originalColor;
+                listPanel.LeftStageButton.SetDefault();
+                listPanel.RightStageButton.specialColor = originalColor;
+                listPanel.RightStageButton.SetDefault();
+                for (int i = 0; i < listPanel.StageNumList.Count; i++)
                 {
-                    if (i != uIEnemyCharacterListPanel.currentWave)
+                    if (i != listPanel.currentWave)
                     {
-                        uIEnemyCharacterListPanel.StageNumList[i].specialColor = originalColor;
+                        listPanel.StageNumList[i].specialColor = originalColor;
                     }
                     else
                     {
-                        uIEnemyCharacterListPanel.StageNumList[i].specialColor = UIColorManager.Manager.GetUIColor(UIColor.Main);
+                        listPanel.StageNumList[i].specialColor = UIColorManager.Manager.GetUIColor(UIColor.Main);
                     }
-                    uIEnemyCharacterListPanel.StageNumList[i].SetDefault();
+                    listPanel.StageNumList[i].SetDefault();
                 }
             }
 
-            uIEnemyCharacterListPanel.OnSelect(uIEnemyCharacterListPanel.CharacterList.slotList[0]);
-            uIEnemyCharacterListPanel.CharacterList.slotList[0].OnSelect();
+            listPanel.OnSelect(listPanel.CharacterList.slotList[0]);
+            listPanel.CharacterList.slotList[0].OnSelect();
 
 
             LibraryFloorModel floorModel = LibraryModel.Instance.GetFloor(clickedSephirah);

@@ -178,12 +178,12 @@ namespace EvmeTro
             Singleton<SpecialCardListModel>._instance = ColosseumSephirahList.originalSpecialCard;
             Singleton<StageController>.Instance._currentFloor = ColosseumSephirahList.originalSephirah;
             ColosseumSephirahList.currentSelectedFloor.team.faction = Faction.Enemy;
-            StageLibraryFloorModel stageLibraryFloorModel = Singleton<StageController>.Instance.GetStageModel().GetAvailableFloorList().Find((StageLibraryFloorModel x) => x.Sephirah == ColosseumSephirahList.originalSephirah);
-            stageLibraryFloorModel.team.faction = Faction.Player;
-            if (stageLibraryFloorModel.team.faction == ColosseumSephirahList.currentSelectedFloor.team.faction)
+            StageLibraryFloorModel floor = Singleton<StageController>.Instance.GetStageModel().GetAvailableFloorList().Find((StageLibraryFloorModel x) => x.Sephirah == ColosseumSephirahList.originalSephirah);
+            floor.team.faction = Faction.Player;
+            if (floor.team.faction == ColosseumSephirahList.currentSelectedFloor.team.faction)
             { 
 				ColosseumSephirahList.currentSelectedFloor.team.faction = Faction.Enemy;
-				stageLibraryFloorModel.team.faction = Faction.Player;
+				floor.team.faction = Faction.Player;
 			}
 			SingletonBehavior<BattleManagerUI>.Instance.ui_unitListInfoSummary.Initialize(BattleObjectManager.instance.GetList());
 			if (PhaseChecker.turnText != null)

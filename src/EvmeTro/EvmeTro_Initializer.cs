@@ -319,30 +319,30 @@ namespace EvmeTro
             BattleManagerUI.Instance.ui_unitCardsInHand.SetToDefault();
         }
 
-		public static void UI_ChangeSpeedDiceColor(SpeedDiceUI __instance, Color TextColor, Faction factionForDiceColor)
+		public static void UI_ChangeSpeedDiceColor(SpeedDiceUI speedDiceUI, Color textColor, Faction factionForDiceColor)
 		{
-			if (__instance == null)
+			if (speedDiceUI == null)
 			{
 				return;
 			}
-			__instance.img_normalFrame.sprite = __instance.Refs.ref_normalFrame_enemy;
-			__instance.img_normalFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
-			__instance.img_lightFrame.sprite = __instance.Refs.ref_lightFrame_enemy;
-			__instance.img_lightFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
-			__instance.img_highlightFrame.sprite = __instance.Refs.ref_linearDodgeFrame_enemy;
-			__instance.img_highlightFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
-			__instance.playerinfo = ((__instance.view.model.faction == Faction.Player) ? BattleManagerUI.Instance.ui_unitInformationPlayer : BattleManagerUI.Instance.ui_unitInformation);
-			__instance.enemyinfo = ((__instance.view.model.faction == Faction.Enemy) ? BattleManagerUI.Instance.ui_unitInformation : BattleManagerUI.Instance.ui_unitInformationPlayer);
-			__instance._txtSpeedRange.color = TextColor;
-			__instance._rouletteImg.color = TextColor;
-			__instance._txtSpeedMax.color = TextColor;
-			__instance.img_tensNum.color = TextColor;
-			__instance.img_unitsNum.color = TextColor;
-			TextColor.a -= 0.6f;
-			__instance.img_breakedFrame.color = TextColor;
-			__instance.img_breakedLinearDodge.color = TextColor;
-			__instance.img_lockedFrame.color = TextColor;
-			__instance.img_lockedIcon.color = TextColor;
+			speedDiceUI.img_normalFrame.sprite = speedDiceUI.Refs.ref_normalFrame_enemy;
+			speedDiceUI.img_normalFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
+			speedDiceUI.img_lightFrame.sprite = speedDiceUI.Refs.ref_lightFrame_enemy;
+			speedDiceUI.img_lightFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
+			speedDiceUI.img_highlightFrame.sprite = speedDiceUI.Refs.ref_linearDodgeFrame_enemy;
+			speedDiceUI.img_highlightFrame.color = ((factionForDiceColor == Faction.Player) ? new Color(0.5f, 1f, 1f) : new Color(1f, 0f, 0f));
+			speedDiceUI.playerinfo = ((speedDiceUI.view.model.faction == Faction.Player) ? BattleManagerUI.Instance.ui_unitInformationPlayer : BattleManagerUI.Instance.ui_unitInformation);
+			speedDiceUI.enemyinfo = ((speedDiceUI.view.model.faction == Faction.Enemy) ? BattleManagerUI.Instance.ui_unitInformation : BattleManagerUI.Instance.ui_unitInformationPlayer);
+			speedDiceUI._txtSpeedRange.color = textColor;
+			speedDiceUI._rouletteImg.color = textColor;
+			speedDiceUI._txtSpeedMax.color = textColor;
+			speedDiceUI.img_tensNum.color = textColor;
+			speedDiceUI.img_unitsNum.color = textColor;
+			textColor.a -= 0.6f;
+			speedDiceUI.img_breakedFrame.color = textColor;
+			speedDiceUI.img_breakedLinearDodge.color = textColor;
+			speedDiceUI.img_lockedFrame.color = textColor;
+			speedDiceUI.img_lockedIcon.color = textColor;
 		}
 
 

@@ -9,12 +9,12 @@ namespace EvmeTro
     {
         public override void OnRoundStart()
         {
-            var _list = this.owner.personalEgoDetail.GetHand();
-            bool flag = _list.Exists((BattleDiceCardModel x) => x.GetID() == _gun);
-            bool flag2 = _list.Exists((BattleDiceCardModel x) => x.GetID() == _gon);
-            bool flag3 = _list.Exists((BattleDiceCardModel x) => x.GetID() == _gam);
-            bool flag4 = _list.Exists((BattleDiceCardModel x) => x.GetID() == _li);
-            if (!flag && !flag2 && !flag3 && !flag4)
+            var hand = this.owner.personalEgoDetail.GetHand();
+            bool hasGun = hand.Exists((BattleDiceCardModel x) => x.GetID() == _gun);
+            bool hasGon = hand.Exists((BattleDiceCardModel x) => x.GetID() == _gon);
+            bool hasGam = hand.Exists((BattleDiceCardModel x) => x.GetID() == _gam);
+            bool hasLi = hand.Exists((BattleDiceCardModel x) => x.GetID() == _li);
+            if (!hasGun && !hasGon && !hasGam && !hasLi)
             {
                 this.owner.personalEgoDetail.AddCard(_gun);
                 this.owner.personalEgoDetail.AddCard(_gon);

@@ -41,8 +41,8 @@ namespace EvmeTro
                 colosseumButton.icon.sprite = Singleton<CustomizingCardArtworkLoader>.Instance.GetSpecificArtworkSprite(EvmeTro_Initializer.MyUniqueID, "PVP_Colosseum.png");
                 colosseumButton._tapState = UIMainMenuTap.Etc; // Makes it get put in the extras/etc menu
                 colosseumButton.transform.localPosition -= new UnityEngine.Vector3(0, 90);
-                List<EventTrigger.Entry> conti = colosseumButton.transform.GetChild(3).GetComponent<EventTrigger>().triggers.FindAll((x) => x.eventID == EventTriggerType.Submit | x.eventID == EventTriggerType.PointerClick);
-                foreach (EventTrigger.Entry entry in conti)
+                List<EventTrigger.Entry> clickEntries = colosseumButton.transform.GetChild(3).GetComponent<EventTrigger>().triggers.FindAll((x) => x.eventID == EventTriggerType.Submit | x.eventID == EventTriggerType.PointerClick);
+                foreach (EventTrigger.Entry entry in clickEntries)
                 {
                     if (LibraryModel.Instance.PlayHistory.Start_EndContents == 1)
                     {
